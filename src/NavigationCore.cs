@@ -23,10 +23,12 @@ namespace Caldevan
         public void Initialize(Frame frame)
         {
             this.Frame = frame;
+            this.Frame.Navigated += (s, e) => this.SetCurrentView(e.Uri);
         }
 
         public void Navigate(CaldevanViews view)
         {
+            this.Navigate(view, CaldevanViewActions.None, (string)null);
         }
 
         /// <summary>
@@ -39,6 +41,7 @@ namespace Caldevan
 
         public void Navigate(CaldevanViews view, CaldevanViewActions action, string identifier)
         {
+            this.Frame.Navigate(new NavigationUri(view, action, identifier).Uri);
         }
 
         /// <summary>

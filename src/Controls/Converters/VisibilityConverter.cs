@@ -10,12 +10,12 @@ namespace Caldevan.Controls.Converters {
                 if(targetType == typeof(Visibility))
                     return inverse ? Visibility.Collapsed : Visibility.Visible;
                 if(targetType == typeof(double))
-                    return inverse ? 0 : 1;
+                    return inverse ? 0d : 1d;
             }
             if(targetType == typeof(Visibility))
                 return inverse ? Visibility.Visible : Visibility.Collapsed;
             if(targetType == typeof(double))
-                return inverse ? 1 : 0;
+                return inverse ? 1d : 0d;
             return null;
         }
 
