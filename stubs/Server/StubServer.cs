@@ -110,10 +110,17 @@ namespace Caldevan.Stubs
                 }
 
                 var body = Encoding.UTF8.GetBytes(answer != null ? answer.ToString() : string.Empty);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "text/xml; charset=utf-8";
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                try
+                {
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = "text/xml; charset=utf-8";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    // The client, or the listener, is gone.
+                }
             }
         }
 

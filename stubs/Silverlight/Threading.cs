@@ -34,9 +34,9 @@ namespace System.Windows.Threading
                 {
                     call();
                 }
-                catch (TargetInvocationException e)
+                catch (Exception e)
                 {
-                    Console.Error.WriteLine(e.InnerException);
+                    Console.Error.WriteLine(e is TargetInvocationException ? e.InnerException : e);
                 }
             }
         }
