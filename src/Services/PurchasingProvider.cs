@@ -39,40 +39,29 @@ namespace Caldevan.Services
         /// </summary>
         public ReadOnlyObservableCollection<string> Orders { get; private set; }
 
-        /// <summary>
-        /// On success the subscription is fetched again before the handler runs.
-        /// </summary>
         public void SubscribeAsync(Action<Exception> handler)
         {
-            this.Request("purchasing/subscribe", null, (element, error) =>
-            {
-                if (error != null)
-                {
-                    handler(error);
-                }
-                else
-                {
-                    this.FetchSubscription(() => handler(null));
-                }
-            });
+            this.Request("purchasing/subscribe", null, (element, error) => Refetch(error, handler, this.FetchSubscription));
+        }
+
+        public void PurchaseAsync(MediaInfo media, Action<Exception> handler)
+        {
+            this.Request("purchasing/purchase", media.Identifier, (element, error) => Refetch(error, handler, this.FetchOrders));
         }
 
         /// <summary>
-        /// On success the orders are fetched again before the handler runs.
+        /// On success what changed is fetched again before the handler runs.
         /// </summary>
-        public void PurchaseAsync(MediaInfo media, Action<Exception> handler)
+        private static void Refetch(Exception error, Action<Exception> handler, Action<Action> fetch)
         {
-            this.Request("purchasing/purchase", media.Identifier, (element, error) =>
+            if (error != null)
             {
-                if (error != null)
-                {
-                    handler(error);
-                }
-                else
-                {
-                    this.FetchOrders(() => handler(null));
-                }
-            });
+                handler(error);
+            }
+            else
+            {
+                fetch(() => handler(null));
+            }
         }
 
         private void OnIsAuthenticatedChanged(object sender, RoutedPropertyChangedEventArgs<bool?> e)

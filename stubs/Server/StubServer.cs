@@ -1,5 +1,5 @@
 // Stand-in for the back-end servers (sign-in, billing, programme guide and streaming): one small
-// HttpListener program on loopback speaking the wire protocol of ../../../shared/DESIGN.md, with its
+// HttpListener program on loopback speaking the wire protocol of DESIGN.md in the shared folder, with its
 // accounts and guide in data.xml beside it. Billing answers unpaid (402) for every account unless
 // a test's own call to MakePaying says otherwise. Run alone: dotnet run --project stubs/Server [port]
 using System;
