@@ -236,7 +236,7 @@ namespace Caldevan
             currentCulture = culture;
             currentSession.SetLanguage(culture);
 
-            if (old != culture && CurrentCultureChanged != null)
+            if (!culture.Equals(old) && CurrentCultureChanged != null)
             {
                 CurrentCultureChanged(this, new RoutedPropertyChangedEventArgs<CultureInfo>(old, culture));
             }

@@ -21,7 +21,7 @@ namespace Caldevan
                             username = string.IsNullOrEmpty(username) ? string.Empty : username;
                             password = string.IsNullOrEmpty(password) ? string.Empty : password;
                             msisdn = string.IsNullOrEmpty(msisdn) ? string.Empty : msisdn;
-                            writer.Write(string.Format("{0}|{1}|{2}", username, password, msisdn));
+                            writer.Write(string.Format("{0}|{1}|{2}", Uri.EscapeDataString(username), Uri.EscapeDataString(password), msisdn));
                             return true;
                         }
                     }
@@ -44,8 +44,8 @@ namespace Caldevan
                         using (var reader = new StreamReader(stream))
                         {
                             var content = reader.ReadLine().Split(new[] { '|' });
-                            username = content[0];
-                            password = content[1];
+                            username = Uri.UnescapeDataString(content[0]);
+                            password = Uri.UnescapeDataString(content[1]);
                             msisdn = content[2];
                         }
                         return true;

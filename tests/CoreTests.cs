@@ -132,6 +132,12 @@ namespace Caldevan.Tests
             var whooshed = Rows(5);
             Await<object>(done => whooshed.WhooshIn(() => done(null)));
             AssertFlat(whooshed);
+
+            var empty = Rows(0);
+            OnUI(() => { empty.RotateIn(); return empty; });
+            AssertFlat(empty);
+            OnUI(() => { empty.WhooshIn(); return empty; });
+            AssertFlat(empty);
         }
 
         [Fact]
@@ -188,6 +194,10 @@ namespace Caldevan.Tests
             Assert.True(SessionStorage.Store("anna", "alpine", "41791110001"));
             Assert.True(SessionStorage.Load(out username, out password, out msisdn));
             Assert.Equal(new[] { "anna", "alpine", "41791110001" }, new[] { username, password, msisdn });
+
+            Assert.True(SessionStorage.Store("anna|meier", "al|pine", "41791110001"));
+            Assert.True(SessionStorage.Load(out username, out password, out msisdn));
+            Assert.Equal(new[] { "anna|meier", "al|pine", "41791110001" }, new[] { username, password, msisdn });
 
             Assert.True(SessionStorage.Store(null, string.Empty, null));
             Assert.True(SessionStorage.Load(out username, out password, out msisdn));

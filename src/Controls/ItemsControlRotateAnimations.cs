@@ -74,10 +74,16 @@ namespace Caldevan.Controls
                 }
             }
             control.Opacity = 1.0d;
-            // Input stays blocked until the storyboard's Completed handler restores it.
+            // Input stays blocked until the storyboard's Completed handler restores it, or, with
+            // no visible row to animate, until the rows are flattened again here.
             control.IsHitTestVisible = false;
             if (firstVisibleIndex < 0 || lastVisibleIndex < 0)
+            {
+                foreach (var item in items)
+                    item.ClearValue(UIElement.ProjectionProperty);
+                control.IsHitTestVisible = true;
                 return;
+            }
             int visibleCount = lastVisibleIndex - firstVisibleIndex + 1;
             var storyboard = new Storyboard();
             

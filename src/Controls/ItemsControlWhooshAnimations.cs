@@ -104,6 +104,11 @@ namespace Caldevan.Controls
 
             if(firstIndex < 0 || lastIndex < 0)
             {
+                foreach(var item in items)
+                {
+                    item.ClearValue(ListBoxItem.ProjectionProperty);
+                }
+                control.IsHitTestVisible = true;
                 return;
             }
 
