@@ -260,8 +260,7 @@ namespace Caldevan
         {
             try
             {
-                var c = new CultureInfo(languageCode);
-                return c;
+                return new CultureInfo(languageCode);
             }
             catch { }
 

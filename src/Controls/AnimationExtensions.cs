@@ -85,7 +85,7 @@ namespace Caldevan.Controls
 
         public static void Fade(this UIElement element, TimeSpan duration, double opacity, bool isHitTestVisible, Action completedAction)
         {
-            Fade(element, TimeSpan.FromSeconds(0), duration, opacity, isHitTestVisible, completedAction);
+            Fade(element, TimeSpan.Zero, duration, opacity, isHitTestVisible, completedAction);
         }
         
         /// <summary>
@@ -101,7 +101,7 @@ namespace Caldevan.Controls
             }
 
             var opacityAnimation = new DoubleAnimation { BeginTime = beginTime, Duration = duration, To = opacity };
-            var visibilityAnimationBegin = new ObjectAnimationUsingKeyFrames { KeyFrames = { new DiscreteObjectKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(0)), Value = isHitTestVisible } } };
+            var visibilityAnimationBegin = new ObjectAnimationUsingKeyFrames { KeyFrames = { new DiscreteObjectKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.Zero), Value = isHitTestVisible } } };
             
             var storyboard = new Storyboard();
 
