@@ -101,12 +101,12 @@ namespace Caldevan.Controls
             }
 
             var opacityAnimation = new DoubleAnimation { BeginTime = beginTime, Duration = duration, To = opacity };
-            var visibilityAnimationBegin = new ObjectAnimationUsingKeyFrames { KeyFrames = { new DiscreteObjectKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.Zero), Value = isHitTestVisible } } };
+            var hitTestVisibleAnimation = new ObjectAnimationUsingKeyFrames { KeyFrames = { new DiscreteObjectKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.Zero), Value = isHitTestVisible } } };
             
             var storyboard = new Storyboard();
 
             storyboard.Children.Add(opacityAnimation);
-            storyboard.Children.Add(visibilityAnimationBegin);
+            storyboard.Children.Add(hitTestVisibleAnimation);
             
             if (completedAction != null)
             {
@@ -121,8 +121,8 @@ namespace Caldevan.Controls
             Storyboard.SetTarget(opacityAnimation, element);
             Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath("(Opacity)"));
 
-            Storyboard.SetTarget(visibilityAnimationBegin, element);
-            Storyboard.SetTargetProperty(visibilityAnimationBegin, new PropertyPath("(IsHitTestVisible)"));
+            Storyboard.SetTarget(hitTestVisibleAnimation, element);
+            Storyboard.SetTargetProperty(hitTestVisibleAnimation, new PropertyPath("(IsHitTestVisible)"));
 
             storyboard.Begin();
         }
