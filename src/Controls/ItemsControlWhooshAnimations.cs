@@ -112,13 +112,13 @@ namespace Caldevan.Controls
                 return;
             }
 
-            int range = lastIndex - firstIndex + 1;
+            int visibleCount = lastIndex - firstIndex + 1;
 
             var storyboard = new Storyboard();
 
-            int timerIdx = 0;
+            int delayIndex = 0;
             var easing = new QuarticEase { EasingMode = EasingMode.EaseOut };
-            for(int i = 0; i <= range; i++)
+            for(int i = 0; i <= visibleCount; i++)
             {
                 int itemIndex = firstIndex + i;
 
@@ -128,8 +128,8 @@ namespace Caldevan.Controls
                     continue;
                 }
 
-                TimeSpan time = TimeSpan.FromMilliseconds(timerIdx * 100);
-                timerIdx++;
+                TimeSpan time = TimeSpan.FromMilliseconds(delayIndex * 100);
+                delayIndex++;
 
                 var rotationAnimation = new DoubleAnimation
                 {
@@ -251,13 +251,13 @@ namespace Caldevan.Controls
                 return;
             }
 
-            int range = lastIndex - firstIndex + 1;
+            int visibleCount = lastIndex - firstIndex + 1;
 
             var storyboard = new Storyboard();
 
-            int timerIdx = 0;
+            int delayIndex = 0;
             var easing = new QuarticEase { EasingMode = EasingMode.EaseOut };
-            for(int i = 0; i <= range; i++)
+            for(int i = 0; i <= visibleCount; i++)
             {
                 int itemIndex = lastIndex - i + 1;
 
@@ -275,8 +275,8 @@ namespace Caldevan.Controls
 
                 item.Projection = p;
 
-                TimeSpan time = TimeSpan.FromMilliseconds(timerIdx * 100);
-                timerIdx++;
+                TimeSpan time = TimeSpan.FromMilliseconds(delayIndex * 100);
+                delayIndex++;
 
                 var rotationAnimation = new DoubleAnimation
                 {
