@@ -125,8 +125,6 @@ namespace Caldevan.Controls
                 control.IsHitTestVisible = true;
                 if (completedHandler != null)
                     completedHandler();
-                return;
-                
             };
             
 
@@ -285,8 +283,6 @@ namespace Caldevan.Controls
                 }
                 if (completedHandler != null)
                     completedHandler();
-
-                return;
             };
             storyboard.Completed += completedEvent;
             storyboard.Begin();
